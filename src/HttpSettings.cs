@@ -1,0 +1,9 @@
+namespace Ixvera.Ctlrsvc.AutoLogUpload
+{
+    /// <summary>
+    /// Http settings.
+    /// </summary>
+    public class HttpSettings : Settings {
+        public HttpSettings() { }
+    }
+}
