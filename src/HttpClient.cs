@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using Ixvera.Core.Framework;
 using Ixvera.Proglibs.Dus;
 using System.Collections.Generic;
 using System.Linq;
