@@ -81,7 +81,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
                     catch (WebException webEx)
                     {
                         HttpWebResponse failedResponse = (HttpWebResponse)webEx.Response;
-                        Dus.Trace2("uploadFiles StatusCode is " + failedResponse.StatusCode.ToString());
+                        Dus.Trace2("uploadFiles StatusCode is " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
                     }
                 }
             }
@@ -139,7 +139,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
             catch (WebException webEx)
             {
                 HttpWebResponse failedResponse = (HttpWebResponse)webEx.Response;
-                Dus.Trace2("HttpDirectoryCreate StatusCode is: " + failedResponse.StatusCode.ToString());
+                Dus.Trace2("HttpDirectoryCreate StatusCode is: " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
             }
 
             return directoryExists;
@@ -201,7 +201,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
             catch (WebException webEx)
             {
                 HttpWebResponse failedResponse = (HttpWebResponse)webEx.Response;
-                Dus.Trace2("renameFile StatusCode is " + failedResponse.StatusCode.ToString());
+                Dus.Trace2("renameFile StatusCode is " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
                 status = false;
             }
             return status;

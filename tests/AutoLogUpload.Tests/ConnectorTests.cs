@@ -1,5 +1,4 @@
 using System;
-using Ixvera.Ctlrsvc.AutoLogUpload;
 using Ixvera.Ctlrsvc.Host;
 using Xunit;
 
@@ -9,35 +8,25 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
     public class ConnectorTests
     {
         [Fact]
-        public void RemMediatorIsSetGotAndClearedInPairs()
+        public void MediatorsAreSetGotAndClearedInPairs()
         {
             Connector connector = Connector.getInstance();
-            Rem rem = new Rem(new SettingsFile(HostRun.WriteSettings("")));
-            Assert.Throws<InvalidOperationException>(() => connector.getRemMediator());
-            Assert.Throws<InvalidOperationException>(() => connector.clearRemMediator());
-
-            connector.setRemMediator(rem);
-            Assert.Same(rem, connector.getRemMediator());
-            Assert.Throws<InvalidOperationException>(() => connector.setRemMediator(rem));
-
-            connector.clearRemMediator();
-            Assert.Throws<InvalidOperationException>(() => connector.getRemMediator());
+            SettingsFile settings = new SettingsFile(HostRun.WriteSettings(""));
+            AssertPairingRules<IRem>(new Rem(settings), connector.setRemMediator, connector.getRemMediator, connector.clearRemMediator);
+            AssertPairingRules<ICos>(new Cos(settings), connector.setCosMediator, connector.getCosMediator, connector.clearCosMediator);
         }
 
-        [Fact]
-        public void CosMediatorIsSetGotAndClearedInPairs()
+        private static void AssertPairingRules<T>(T mediator, Action<T> set, Func<T> get, Action clear)
         {
-            Connector connector = Connector.getInstance();
-            Cos cos = new Cos(new SettingsFile(HostRun.WriteSettings("")));
-            Assert.Throws<InvalidOperationException>(() => connector.getCosMediator());
-            Assert.Throws<InvalidOperationException>(() => connector.clearCosMediator());
+            Assert.Throws<InvalidOperationException>(() => get());
+            Assert.Throws<InvalidOperationException>(clear);
 
-            connector.setCosMediator(cos);
-            Assert.Same(cos, connector.getCosMediator());
-            Assert.Throws<InvalidOperationException>(() => connector.setCosMediator(cos));
+            set(mediator);
+            Assert.Same(mediator, get());
+            Assert.Throws<InvalidOperationException>(() => set(mediator));
 
-            connector.clearCosMediator();
-            Assert.Throws<InvalidOperationException>(() => connector.getCosMediator());
+            clear();
+            Assert.Throws<InvalidOperationException>(() => get());
         }
     }
 }

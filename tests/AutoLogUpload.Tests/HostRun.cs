@@ -132,6 +132,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
         {
             _mProcess.Kill(true);
             _mProcess.WaitForExit();
+            Directory.Delete(Folder, true);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
@@ -16,7 +17,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
             File.WriteAllText(Path.Combine(folder, "users"), "logs:secret\n");
             File.WriteAllText(Path.Combine(folder, "lighttpd.conf"),
                 "server.document-root = \"" + folder + "/root\"\nserver.bind = \"127.0.0.1\"\nserver.port = " + port
-                + "\nserver.modules = (\"mod_webdav\", \"mod_auth\", \"mod_authn_file\")\nwebdav.activate = \"enable\""
+                + "\nserver.modules = (\"mod_webdav\", \"mod_auth\", \"mod_authn_file\", \"mod_accesslog\")\naccesslog.filename = \"/dev/stderr\"\nwebdav.activate = \"enable\""
                 + "\nwebdav.is-readonly = \"disable\"\nauth.backend = \"plain\"\nauth.backend.plain.userfile = \"" + folder + "/users\""
                 + "\nauth.require = (\"/\" => (\"method\" => \"basic\", \"realm\" => \"logs\", \"require\" => \"valid-user\"))\n");
             return "-D -f " + folder + "/lighttpd.conf";
@@ -31,7 +32,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
         public string Settings(string path, bool proxy = false, string password = "secret")
         {
             return "HttpLoggingUploadEnabled=true\nHttpHostname=127.0.0.1:" + Dav.Port + "\nHttpPath=" + path
-                + "\nHttpUsername=logs\nHttpPassword=" + password + "\nAutoLogUploadHttpFrequency=60\nFtpLoggingUploadEnabled=false"
+                + "\nHttpUsername=logs\nHttpPassword=" + password + "\nAutoLogUploadHttpFrequency=1\nFtpLoggingUploadEnabled=false"
                 + "\nProxyEnabled=" + proxy + "\nProxyName=127.0.0.1\nProxyHttpPort=" + Proxy.Port + "\n";
         }
 
@@ -89,13 +90,24 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
         [Fact]
         public void WrongPasswordRecordsNothingAndStillStops()
         {
-            using (HostRun run = new HostRun(_mServers.Settings("refused", true, "wrong"), "refused.log"))
+            using (HostRun run = new HostRun(_mServers.Settings("refused", false, "wrong"), "refused.log"))
             {
-                string put = "PUT http://127.0.0.1:" + _mServers.Dav.Port + "/refused/refused.log.temp ";
-                Assert.True(HostRun.WaitUntil(() => _mServers.Proxy.Output.Contains(put)));
+                Assert.True(HostRun.WaitUntil(() => _mServers.Dav.Output.Contains("\"PUT /refused/refused.log.temp HTTP/1.1\" 401")));
                 Assert.True(run.Module.RequestStop(HostRun.Timeout));
                 Assert.Empty(run.Rem.GetTransferredHttpLogsFromRem());
                 Assert.False(Directory.Exists(_mServers.OnServer("refused")));
+            }
+        }
+
+        [Fact]
+        public void UnreachableServerRecordsNothingAndStillStops()
+        {
+            string settings = _mServers.Settings("unreachable").Replace("127.0.0.1:" + _mServers.Dav.Port, "127.0.0.1:1");
+            using (HostRun run = new HostRun(settings, "unreachable.log"))
+            {
+                Thread.Sleep(1500);
+                Assert.True(run.Module.RequestStop(HostRun.Timeout));
+                Assert.Empty(run.Rem.GetTransferredHttpLogsFromRem());
             }
         }
     }
