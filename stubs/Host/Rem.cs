@@ -10,17 +10,16 @@ namespace Ixvera.Ctlrsvc.Host
     public class Rem : IRem
     {
         private readonly SettingsFile _mSettings;
+        private readonly string _mFtpSentList;
+        private readonly string _mHttpSentList;
 
         public Rem(SettingsFile settings)
         {
             _mSettings = settings;
             string folder = Path.GetDirectoryName(settings.Path);
-            FtpSentListPath = Path.Combine(folder, "transferred-ftp.txt");
-            HttpSentListPath = Path.Combine(folder, "transferred-http.txt");
+            _mFtpSentList = Path.Combine(folder, "transferred-ftp.txt");
+            _mHttpSentList = Path.Combine(folder, "transferred-http.txt");
         }
-
-        public string FtpSentListPath { get; private set; }
-        public string HttpSentListPath { get; private set; }
 
         public bool GetFtpLoggingUploadEnabledFromRem() { return _mSettings.GetBool("FtpLoggingUploadEnabled"); }
         public string GetFtpHostnameFromRem() { return _mSettings.Get("FtpHostname"); }
@@ -35,12 +34,12 @@ namespace Ixvera.Ctlrsvc.Host
         public int GetAutoLogUploadFtpFrequencyFromRem() { return _mSettings.GetInt("AutoLogUploadFtpFrequency"); }
         public int GetAutoLogUploadHttpFrequencyFromRem() { return _mSettings.GetInt("AutoLogUploadHttpFrequency"); }
 
-        public List<string> GetTransferredFtpLogsFromRem() { return ReadList(FtpSentListPath); }
-        public List<string> GetTransferredHttpLogsFromRem() { return ReadList(HttpSentListPath); }
-        public void SaveTransferredFtpLogsOnRem(List<string> transferredLogs) { File.AppendAllLines(FtpSentListPath, transferredLogs); }
-        public void SaveTransferredHttpLogsOnRem(List<string> transferredLogs) { File.AppendAllLines(HttpSentListPath, transferredLogs); }
-        public void RemoveTransferredFtpLogsFromRem(List<string> transferredLogsToRemove) { RemoveFromList(FtpSentListPath, transferredLogsToRemove); }
-        public void RemoveTransferredHttpLogsFromRem(List<string> transferredLogsToRemove) { RemoveFromList(HttpSentListPath, transferredLogsToRemove); }
+        public List<string> GetTransferredFtpLogsFromRem() { return ReadList(_mFtpSentList); }
+        public List<string> GetTransferredHttpLogsFromRem() { return ReadList(_mHttpSentList); }
+        public void SaveTransferredFtpLogsOnRem(List<string> transferredLogs) { File.AppendAllLines(_mFtpSentList, transferredLogs); }
+        public void SaveTransferredHttpLogsOnRem(List<string> transferredLogs) { File.AppendAllLines(_mHttpSentList, transferredLogs); }
+        public void RemoveTransferredFtpLogsFromRem(List<string> transferredLogsToRemove) { RemoveFromList(_mFtpSentList, transferredLogsToRemove); }
+        public void RemoveTransferredHttpLogsFromRem(List<string> transferredLogsToRemove) { RemoveFromList(_mHttpSentList, transferredLogsToRemove); }
 
         private static List<string> ReadList(string path)
         {
