@@ -89,7 +89,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
 
             if (Enabled)
             {
-                _mIntervalTimer = new Timer(UploadIntervalInSeconds * 1000);
+                _mIntervalTimer = new Timer(UploadIntervalInSeconds * 1000) { AutoReset = false };
                 _mIntervalTimer.Elapsed += IntervalTimerFired;
                 Running = true;
                 Upload();

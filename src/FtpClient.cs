@@ -82,7 +82,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
                     catch (WebException webEx)
                     {
                         FtpWebResponse failedResponse = (FtpWebResponse)webEx.Response;
-                        Dus.Trace2("uploadFiles StatusCode is " + failedResponse.StatusCode.ToString());
+                        Dus.Trace2("uploadFiles StatusCode is " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
                     }
                    }
             }
@@ -142,8 +142,8 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
             catch (WebException webEx)
             {
                 FtpWebResponse failedResponse = (FtpWebResponse)webEx.Response;
-                Dus.Trace2("FtpDirectoryCreate StatusCode is " + failedResponse.StatusCode.ToString());
-                if ((int)failedResponse.StatusCode == (int)FtpStatusCode.ActionNotTakenFileUnavailable)
+                Dus.Trace2("FtpDirectoryCreate StatusCode is " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
+                if (failedResponse != null && (int)failedResponse.StatusCode == (int)FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
                     directoryExists = false;
                 }
@@ -195,8 +195,8 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
             catch (WebException webEx)
             {
                 FtpWebResponse failedResponse = (FtpWebResponse)webEx.Response;
-                Dus.Trace2("renameFile StatusCode is " + failedResponse.StatusCode.ToString());
-                if (failedResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+                Dus.Trace2("renameFile StatusCode is " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
+                if (failedResponse != null && failedResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
                     status = true;
                 }

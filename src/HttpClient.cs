@@ -68,7 +68,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
                             }
 
                             String moveURI = settings.Hostname + "/" + settings.ServerPath + "/" + Path.GetFileName(file);
-                            if (RenameFile(serverUri, moveURI, settings) && isUploadSuccess)
+                            if (isUploadSuccess && RenameFile(serverUri, moveURI, settings))
                             {
                                 uploadedFiles.Add(file);
                             }
@@ -103,7 +103,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
                 string updatedPath = "";
                 foreach (string path in splittedPath)
                 {
-                    updatedPath = updatedPath + "//" + path;
+                    updatedPath = updatedPath + "/" + path;
                     HttpDirectoryCreate(settings.Hostname + updatedPath, settings.Username, settings.Password);
                 }
             }
@@ -140,6 +140,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
             {
                 HttpWebResponse failedResponse = (HttpWebResponse)webEx.Response;
                 Dus.Trace2("HttpDirectoryCreate StatusCode is: " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
+                failedResponse?.Close();
             }
 
             return directoryExists;

@@ -74,6 +74,30 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
         }
 
         [Fact]
+        public void FoldersThatExistOnLaterTicksLeaveNoConnectionOpen()
+        {
+            using (HostRun run = new HostRun(_mServers.Settings("ticks/logs"), "tick0.log"))
+            {
+                Assert.True(HostRun.WaitUntil(() => run.Rem.GetTransferredHttpLogsFromRem().Count == 1));
+                int before = OpenConnections(_mServers.Dav.Port);
+                for (int i = 1; i <= 3; i++)
+                {
+                    HostRun.AddLog("tick" + i + ".log");
+                    Assert.True(HostRun.WaitUntil(() => run.Rem.GetTransferredHttpLogsFromRem().Count == i + 1));
+                }
+                Assert.True(OpenConnections(_mServers.Dav.Port) <= before, before + " before, then " + OpenConnections(_mServers.Dav.Port));
+            }
+        }
+
+        private static int OpenConnections(int port)
+        {
+            // established or closed by the server, on this machine's side: /proc/net/tcp's state 01 or 08
+            return new[] { "/proc/net/tcp", "/proc/net/tcp6" }.SelectMany(File.ReadAllLines)
+                .Select(line => line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
+                .Count(f => f[2].EndsWith(":" + port.ToString("X4")) && (f[3] == "01" || f[3] == "08"));
+        }
+
+        [Fact]
         public void UploadsThroughTheProxy()
         {
             using (HostRun run = new HostRun(_mServers.Settings("proxied", true), "proxied.log"))
@@ -81,7 +105,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
                 Assert.True(HostRun.WaitUntil(() => run.Rem.GetTransferredHttpLogsFromRem().Count == 1));
                 Assert.Equal("log proxied.log", File.ReadAllText(_mServers.OnServer("proxied/proxied.log")));
                 string url = "http://127.0.0.1:" + _mServers.Dav.Port + "/proxied";
-                Assert.Contains("MKCOL http://127.0.0.1:" + _mServers.Dav.Port + "//proxied ", _mServers.Proxy.Output);
+                Assert.Contains("MKCOL " + url + " ", _mServers.Proxy.Output);
                 Assert.Contains("PUT " + url + "/proxied.log.temp ", _mServers.Proxy.Output);
                 Assert.Contains("MOVE " + url + "/proxied.log.temp ", _mServers.Proxy.Output);
             }
