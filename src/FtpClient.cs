@@ -143,7 +143,7 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload
             {
                 FtpWebResponse failedResponse = (FtpWebResponse)webEx.Response;
                 Dus.Trace2("FtpDirectoryCreate StatusCode is " + (failedResponse != null ? failedResponse.StatusCode.ToString() : webEx.Message));
-                if (failedResponse != null && (int)failedResponse.StatusCode == (int)FtpStatusCode.ActionNotTakenFileUnavailable)
+                if (failedResponse != null && failedResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
                     directoryExists = false;
                 }
