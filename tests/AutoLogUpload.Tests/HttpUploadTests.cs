@@ -85,7 +85,8 @@ namespace Ixvera.Ctlrsvc.AutoLogUpload.Tests
                     HostRun.AddLog("tick" + i + ".log");
                     Assert.True(HostRun.WaitUntil(() => run.Rem.GetTransferredHttpLogsFromRem().Count == i + 1));
                 }
-                Assert.True(OpenConnections(_mServers.Dav.Port) <= before, before + " before, then " + OpenConnections(_mServers.Dav.Port));
+                int after = OpenConnections(_mServers.Dav.Port);
+                Assert.True(after <= before, before + " before, then " + after);
             }
         }
 
